@@ -7,5 +7,10 @@ namespace App.Controllers
     public partial class appController : iController
     {
         protected Models.MyContext db;
+
+        public appController(Models.MyContext db)
+        {
+            this.db = db;
+        }
     }
 }

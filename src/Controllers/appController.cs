@@ -16,6 +16,7 @@ using Wlniao.XCore;
 using Wlniao.Log;
 using System.Linq.Expressions;
 using App.Models;
+using Convert = System.Convert;
 
 namespace App.Controllers
 {
