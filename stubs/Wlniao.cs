@@ -1,7 +1,6 @@
 // Replacement for the parts of the Wlniao framework that the program calls (namespace Wlniao): dates, numbers,
 // the GB2312 encoding and string helpers, written from their callers.
 using System;
-using System.Linq;
 
 namespace Wlniao
 {
@@ -60,9 +59,10 @@ namespace Wlniao
         public static string GetChineseSpell(this string str)
         {
             var spell = "";
+            var gb2312 = Encoding.GB2312;
             foreach (var c in str)
             {
-                var bytes = Encoding.GB2312.GetBytes(c.ToString());
+                var bytes = gb2312.GetBytes(c.ToString());
                 var code = bytes.Length == 2 ? bytes[0] * 256 + bytes[1] : 0;
                 var letter = Array.FindLastIndex(spellStarts, a => a <= code);
                 spell += letter >= 0 && letter < spellLetters.Length ? spellLetters[letter] : c;

@@ -47,7 +47,7 @@ namespace App.Tests
 
         [Theory]
         [InlineData(2, 0.05, "预缴定金", "五分")]
-        [InlineData(1, 20, "预缴费用", "二十元整")]
+        [InlineData(1, 12, "预缴费用", "十二元整")]
         [InlineData(4, 1005, "退款提现", "一千零五元整")]
         public void ReceiptOfARetainerNamesItsTypeAndSaysTheTotalInWords(int type, double amount, string line, string words)
         {
